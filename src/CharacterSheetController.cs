@@ -494,7 +494,7 @@ namespace EvlaLor {
 
 			_story.ObserveVariable ("BattleLocation", (string varName, object newValue) => {
 				BattleLocation = (InkList)newValue;
-				String[] allBattleLocations = newValue.ToString ().Split (',');
+				String[] allBattleLocations = newValue.ToString ().Split (new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
 				foreach (String location in allBattleLocations) {
 					String newSkill = location.Replace (" ", string.Empty);

@@ -70,6 +70,9 @@ namespace EvlaLor.Tests {
 			Assert.Equal (new[] { 5, 7 }, glories);
 			Assert.Equal (new[] { 14 }, lives);
 			Assert.Equal ("coalhorn, oakleaf, northblaze", sheet.BattleLocation.ToString ());
+
+			sheet.Story.variablesState ["BattleLocation"] = new InkList ();
+			Assert.Equal (string.Empty, sheet.BattleLocation.ToString ());
 		}
 
 		[Fact]
