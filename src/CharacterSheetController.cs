@@ -497,8 +497,8 @@ namespace EvlaLor {
 				String[] allBattleLocations = newValue.ToString ().Split (new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
 				foreach (String location in allBattleLocations) {
-					String newSkill = location.Replace (" ", string.Empty);
-					BattleLocation.AddItem (newSkill);
+					String newLocation = location.Replace (" ", string.Empty);
+					BattleLocation.AddItem (newLocation);
 				}
 			});
 
