@@ -797,8 +797,7 @@ namespace EvlaLor {
 		}
 
 		private String SerializeAchievements (Achievement achievements) {
-			String achievementsJSON = JsonUtility.ToJson (achievements);
-			return achievementsJSON;
+			return JsonUtility.ToJson (achievements);
 		}
 
 		private void SetStoryState (string storyState) {
@@ -1074,8 +1073,7 @@ namespace EvlaLor {
 		}
 
 		public int GetTotalTroops () {
-			int totalTroops = (int)_story.EvaluateFunction ("get_total_troops");
-			return totalTroops;
+			return (int)_story.EvaluateFunction ("get_total_troops");
 		}
 
 		public bool IsArmyAssembled () {
